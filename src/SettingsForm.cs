@@ -98,7 +98,6 @@ namespace WordClock {
       toggle.Checked = value;
       toggle.CheckedChanged += (s, e) => { set(toggle.Checked); Changed(); };
       AddRow(label, toggle);
-      toggle.AutoSize = true;
     }
 
     void AddSlider(string label, int min, int max, int value, Action<int> set) {
