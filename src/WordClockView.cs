@@ -234,21 +234,21 @@ namespace WordClock
             {
                 fontStyle = family.IsStyleAvailable(FontStyle.Regular) ? FontStyle.Regular : FontStyle.Bold;
             }
-            RectangleF ascender = PathBounds("E", 100);
+            RectangleF capBox = PathBounds("E", 100);
             RectangleF wBox = PathBounds("W", 100);
             RectangleF mBox = PathBounds("M", 100);
             float width = Math.Max(wBox.Width, mBox.Width);
             // Some fonts produce an empty path for these letters. The fixed 70/80 fallback keeps
             // emSize finite and positive in that case.
-            if (ascender.Height <= 0 || width <= 0)
+            if (capBox.Height <= 0 || width <= 0)
             {
-                ascender = new RectangleF(0, 0, 70, 70);
+                capBox = new RectangleF(0, 0, 70, 70);
                 width = 80;
             }
             // Measurements are taken at 100 em and scaled linearly. The cap height of "E" is
             // limited to 48% of a cell, and the wider of "W" and "M" is limited to 74% of a cell,
             // so the widest letters still fit.
-            emSize = 100f * (float)Math.Min(cell * 0.48 / ascender.Height, cell * 0.74 / width);
+            emSize = 100f * (float)Math.Min(cell * 0.48 / capBox.Height, cell * 0.74 / width);
         }
 
         private static FontFamily CreateFamily(string name)
