@@ -367,12 +367,9 @@ namespace WordClock
                     // Sprites are keyed by character, so a letter that repeats in the grid is
                     // rendered only once.
                     if (sprites.ContainsKey(ch)) continue;
-                    // The character is copied into a local variable before the delegate captures
-                    // it, so each delegate keeps its own value.
-                    char item = ch;
                     sprites[ch] = RenderSprite(spriteSize, colour, delegate(Graphics g, Brush brush)
                     {
-                        using (GraphicsPath path = GlyphPath(item, new RectangleF(0, 0, spriteSize, spriteSize)))
+                        using (GraphicsPath path = GlyphPath(ch, new RectangleF(0, 0, spriteSize, spriteSize)))
                         {
                             g.FillPath(brush, path);
                         }
