@@ -302,16 +302,15 @@ namespace WordClock
 
         private void RenderBase(Language lang, int w, int h, float dotRadius)
         {
-            Settings s = settings;
             baseLayer = new Bitmap(w, h, PixelFormat.Format32bppPArgb);
             using (Graphics g = Graphics.FromImage(baseLayer))
             {
                 g.SmoothingMode = SmoothingMode.AntiAlias;
-                g.Clear(s.Dimmed(s.BackgroundColor));
+                g.Clear(settings.Dimmed(settings.BackgroundColor));
                 // At 0% unlit, the base layer holds only the background colour.
-                if (s.UnlitPercent == 0) return;
+                if (settings.UnlitPercent == 0) return;
 
-                using (SolidBrush brush = new SolidBrush(s.Dimmed(s.UnlitColor)))
+                using (SolidBrush brush = new SolidBrush(settings.Dimmed(settings.UnlitColor)))
                 {
                     int columns = lang.Columns;
                     for (int r = 0; r < lang.Rows.Length; r++)
@@ -325,7 +324,7 @@ namespace WordClock
                             }
                         }
                     }
-                    if (s.MinuteDots)
+                    if (settings.MinuteDots)
                     {
                         for (int k = 0; k < 4; k++)
                         {
@@ -343,11 +342,11 @@ namespace WordClock
         {
             get
             {
-                Settings s = settings;
                 // Glow is skipped unless the lit colour is at least 0.15 brighter in luminance
                 // than the background. This is because a halo on a light background would darken
                 // it rather than glow.
-                return s.GlowPercent > 0 && Luminance(s.LitColor) > Luminance(s.BackgroundColor) + 0.15;
+                return settings.GlowPercent > 0 &&
+                       Luminance(settings.LitColor) > Luminance(settings.BackgroundColor) + 0.15;
             }
         }
 
@@ -559,15 +558,14 @@ namespace WordClock
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics g = e.Graphics;
-            Settings s = settings;
             Rectangle clip = e.ClipRectangle;
-            using (SolidBrush back = new SolidBrush(s.Dimmed(s.BackgroundColor)))
+            using (SolidBrush back = new SolidBrush(settings.Dimmed(settings.BackgroundColor)))
             {
                 // The clip is filled first, so areas the grid vacated after a drift step are
                 // cleared.
                 g.FillRectangle(back, clip);
             }
-            if (trial != null) trial.Draw(g, clip, s.Dimmed(s.LitColor));
+            if (trial != null) trial.Draw(g, clip, settings.Dimmed(settings.LitColor));
             if (baseLayer == null) return;
 
             // Sprites are drawn at their native size, so nearest-neighbour sampling changes
@@ -585,7 +583,7 @@ namespace WordClock
                     visible.X - ox, visible.Y - oy, visible.Width, visible.Height, GraphicsUnit.Pixel);
             }
 
-            Language lang = s.Language;
+            Language lang = settings.Language;
             int cells = lang.Rows.Length * lang.Columns;
             DateTime now = DateTime.Now;
             for (int i = 0; i < to.Length && i < cellRects.Length; i++)
